@@ -28,7 +28,7 @@ namespace BOTTL
             var toLanguage = "ja";
 
             // the google translate url
-            var url = $"https://translate.googleapis.com/translate_a/single?client=gtx&sl={toLanguage}&tl={fromLanguage}&dt=t&q={HttpUtility.UrlEncode(word)}";
+            var url = $"{Environment.GetEnvironmentVariable("BOTTL_TRANSLATE_URL") ?? "https://translate.googleapis.com"}/translate_a/single?client=gtx&sl={toLanguage}&tl={fromLanguage}&dt=t&q={HttpUtility.UrlEncode(word)}";
 
             var translation = webClient.DownloadString(url);
 
@@ -94,7 +94,7 @@ namespace BOTTL
                     if (s.Length > 10 && s.Substring(0, 10) == "----------")
                     {
                         // Drops the trailing newline added after the entry's last line.
-                        t = t.Substring(0, t.Length - 1);
+                        if (tr.EndsWith("\n")) tr = tr.Substring(0, tr.Length - 1);
                         break;
                     }
                     // Lines are joined with newlines. Each time a line is added, the whole entry
