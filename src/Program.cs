@@ -131,7 +131,11 @@ namespace BOTTL
             var webClient = new WebClient { Encoding = Encoding.UTF8 };
 
             StreamReader rdr = new StreamReader(new FileStream(fileNameJa, FileMode.Open, FileAccess.Read));
+            // Both files are closed however this method ends, so a failed file keeps what was
+            // written and frees its handles.
+            using var rdrScope = rdr;
             StreamWriter wr = new StreamWriter(new FileStream(fileNameEn, FileMode.Create, FileAccess.Write));
+            using var wrScope = wr;
 
             int count;
 
@@ -194,9 +198,13 @@ namespace BOTTL
                         BulkTl($"ja/{fileName}", $"en/{fileName}");
                         Console.WriteLine("Sukses Google Translate >> {0}", fileName);
                     }
-                    catch (Exception)
+                    catch (FileNotFoundException)
                     {
                         Console.WriteLine("{0} Not found !!!!!!!!!!!!", fileName);
+                    }
+                    catch (Exception e)
+                    {
+                        Console.WriteLine("{0} Failed: {1}", fileName, e.Message);
                     }
                 }
             }
