@@ -24,15 +24,15 @@ namespace BOTTL
         private static string Translate(ref WebClient webClient, string word)
         {
 
-            var fromLanguage = "en";
-            var toLanguage = "ja";
+            var fromLanguage = "ja";
+            var toLanguage = "en";
 
             // the google translate url
-            var url = $"{Environment.GetEnvironmentVariable("BOTTL_TRANSLATE_URL") ?? "https://translate.googleapis.com"}/translate_a/single?client=gtx&sl={toLanguage}&tl={fromLanguage}&dt=t&q={HttpUtility.UrlEncode(word)}";
+            var url = $"{Environment.GetEnvironmentVariable("BOTTL_TRANSLATE_URL") ?? "https://translate.googleapis.com"}/translate_a/single?client=gtx&sl={fromLanguage}&tl={toLanguage}&dt=t&q={HttpUtility.UrlEncode(word)}";
 
             var translation = webClient.DownloadString(url);
 
-            // remote the first [[[
+            // remove the first [[[
             translation = translation.Substring(3, translation.Length - 3);
             try
             {
