@@ -58,7 +58,7 @@ namespace BOTTL
             }
         }
 
-        private static void Init(ref StreamReader rdr, ref StreamWriter wr, ref WebClient web, int count, bool subu, bool trim)
+        private static void TranslateEntries(ref StreamReader rdr, ref StreamWriter wr, ref WebClient web, int count, bool keepPrefix, bool trim)
         {
             for (var i = 0; i < count; i++)
             {
@@ -85,7 +85,7 @@ namespace BOTTL
                 }
                 var t = "";
                 var tr = "";
-                var suffix = "";
+                var prefix = "";
                 while (true)
                 {
                     var s = rdr.ReadLine();
@@ -100,11 +100,11 @@ namespace BOTTL
                     // Lines are joined with newlines. Each time a line is added, the whole entry
                     // so far is sent again, and only the last result is kept.
                     t = $"{t}{s}\n";
-                    if (subu)
+                    if (keepPrefix)
                     {
                         // The first two characters are kept untranslated and written in front of
                         // the translated text.
-                        suffix = t.Substring(0, 2);
+                        prefix = t.Substring(0, 2);
                         tr = Translate(ref web, t.Substring(2, t.Length - 2));
                     }
                     else
@@ -112,9 +112,9 @@ namespace BOTTL
                         tr = Translate(ref web, t);
                     }
                 }
-                if (subu)
+                if (keepPrefix)
                 {
-                    wr.Write(suffix);
+                    wr.Write(prefix);
                 }
                 if (trim)
                 {
@@ -148,21 +148,21 @@ namespace BOTTL
 
             // The three sections are handled in file order: plain, two-character prefix, then
             // wrapped to 60.
-            Init(ref rdr, ref wr, ref webClient, count, false, false);
+            TranslateEntries(ref rdr, ref wr, ref webClient, count, false, false);
 
             s = rdr.ReadLine();
             wr.WriteLine(s);
             wr.WriteLine(rdr.ReadLine());
             count = int.Parse(s.Substring(6, 4));
 
-            Init(ref rdr, ref wr, ref webClient, count, true, false);
+            TranslateEntries(ref rdr, ref wr, ref webClient, count, true, false);
 
             s = rdr.ReadLine();
             wr.WriteLine(s);
             wr.WriteLine(rdr.ReadLine());
             count = int.Parse(s.Substring(6, 4));
 
-            Init(ref rdr, ref wr, ref webClient, count, false, true);
+            TranslateEntries(ref rdr, ref wr, ref webClient, count, false, true);
 
             wr.Flush();
             rdr.Close();
