@@ -62,7 +62,6 @@ namespace BOTTL
         {
             for (var i = 0; i < count; i++)
             {
-                var sn = i;
                 try
                 {
                     var s = rdr.ReadLine();
@@ -71,7 +70,7 @@ namespace BOTTL
                     // index. On a mismatch the whole process exits, not just this file.
                     var a = s.Substring(1, 4);
                     var num = int.Parse(a);
-                    if (num != sn)
+                    if (num != i)
                     {
                         Console.WriteLine(a);
                         // The header was already written, so the output file is left partial.
